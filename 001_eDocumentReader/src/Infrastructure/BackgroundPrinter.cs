@@ -10,7 +10,6 @@ using System.Security.Permissions;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
-using TORRADOR.Utility;
 
 namespace eDocumentReader.Infrastructure
 {
@@ -44,7 +43,7 @@ namespace eDocumentReader.Infrastructure
             _DocumentReader = new DocumentReader();
             _DocumentReader.ProcessDataCompleted += (sender, data) =>
             {
-                if (data.CodelineValidationResult == CheckDigitResult.Success)
+                if (data.CodelineValidationResult == CheckDigitResult.CDR_Valid)
                 {
                     // The reader marks an unknown date part as -1; only an all-unknown date
                     // becomes an empty string, a partial one keeps "??" in its place.
@@ -109,7 +108,7 @@ namespace eDocumentReader.Infrastructure
 
                     // A "??" part or an empty date string makes this parse throw, so no balloon is
                     // shown for that scan.
-                    var arraydate = _Document.DateOfBirth.Split("-");
+                    var arraydate = _Document.DateOfBirth.Split('-');
 
                     var v = new DateTime(int.Parse(year1 + arraydate[2]), int.Parse((arraydate[1])), int.Parse(arraydate[0]));
 

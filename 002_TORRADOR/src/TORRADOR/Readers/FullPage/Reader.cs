@@ -1,6 +1,6 @@
 using System;
 using TORRADOR.Readers.Interop;
-using TORRADOR.Readers.Modules.RF;
+using static TORRADOR.Readers.Modules.RF;
 using System.Runtime.InteropServices;
 using System.Text;
 
@@ -15,15 +15,15 @@ namespace TORRADOR.Readers.FullPage
         /// them in static fields stops the garbage collector from collecting a delegate while
         /// native code still holds its function pointer.
         /// </summary>
-        static DataDelegate internalDataCallback = new DataDelegate(MarshalledDataCallback);
-        static EventDelegate internalEventCallback = new EventDelegate(MarshalledEventCallback);
+        static Interop.DataDelegate internalDataCallback = new Interop.DataDelegate(MarshalledDataCallback);
+        static Interop.EventDelegate internalEventCallback = new Interop.EventDelegate(MarshalledEventCallback);
         static ErrorDelegate internalErrorCallback = new ErrorDelegate(MarshalledErrorCallback);
         static WarningDelegate internalWarningCallback = new WarningDelegate(MarshalledWarningCallback);
         static CertificateDelegate internalCertificateCallback = new CertificateDelegate(MarshalledCertificateCallback);
-        static MrzCorrectionDelegate internalMrzCorrectionCallback = new MrzCorrectionDelegate(MarshalledMrzCorrectionCallback);
+        static Interop.MrzCorrectionDelegate internalMrzCorrectionCallback = new Interop.MrzCorrectionDelegate(MarshalledMrzCorrectionCallback);
         static SignRequestDelegate internalSignRequestCallback = new SignRequestDelegate(MarshalledSignRequestCallback);
-        static RFPasswordDelegate internalRFPasswordCallback = new RFPasswordDelegate(MarshalledRFPasswordCallback);
-        static SkipPluginDelegate internalSkipPluginCallback = new SkipPluginDelegate(MarshalledSkipPluginCallback);
+        static Interop.RFPasswordDelegate internalRFPasswordCallback = new Interop.RFPasswordDelegate(MarshalledRFPasswordCallback);
+        static Interop.SkipPluginDelegate internalSkipPluginCallback = new Interop.SkipPluginDelegate(MarshalledSkipPluginCallback);
 
 
         /// <summary>

@@ -1,6 +1,6 @@
 using System.Runtime.InteropServices;
 
-using TORRADOR.Readers.Modules.Swipe;
+using static TORRADOR.Readers.Modules.Swipe;
 
 namespace TORRADOR.Readers.FullPage
 {

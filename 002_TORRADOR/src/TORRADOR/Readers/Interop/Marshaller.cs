@@ -248,7 +248,7 @@ namespace TORRADOR.Readers.Interop
 			tempData.Parsed = unmanagedStruct.Parsed;
 			tempData.Header = unmanagedStruct.Header;
 			tempData.DataItemCount = unmanagedStruct.DataItemCount;
-			tempData.DataItems = new AAMVADataItem[unmanagedStruct.DataItemCount];
+			tempData.DataItems = new TORRADOR.Readers.AAMVADataItem[unmanagedStruct.DataItemCount];
 
 			// DataItems is a contiguous native array, so element i is at DataItems + i * itemSize.
 			int itemSize = Marshal.SizeOf(typeof(Interop.AAMVADataItem));

@@ -424,7 +424,7 @@ namespace TORRADOR.Readers.Modules
             ErrorCode result = LowLevelAPI.SwipeInitialise(ref aSwipeSettings, dataDelegate, eventDelegate, IntPtr.Zero);
 
             // Do high level enum check
-            if (result == ErrorCode.ERROR_NONE)
+            if (result == ErrorCode.NO_ERROR_OCCURRED)
             {
                 // Runs only after a successful native init. The ErrorCode count is fixed at 199
                 // here and must be raised whenever ErrorCode gains members; EventCode is counted
