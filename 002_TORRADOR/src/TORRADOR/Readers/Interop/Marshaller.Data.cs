@@ -12,16 +12,10 @@ namespace TORRADOR.Readers.Interop
 	internal sealed partial class Marshaller
 	{
 		/// <summary>
-		/// Reads at most aDataLen ANSI bytes and cuts the text at the first null. A null pointer
-		/// gives null.
+		/// Reads at most aDataLen ANSI bytes and cuts the text at the first null.
 		/// </summary>
 		internal static String PtrToAsciiString(IntPtr aDataPtr, int aDataLen)
 		{
-			if (aDataPtr == IntPtr.Zero)
-			{
-				return null;
-			}
-
 			String tmpString = Marshal.PtrToStringAnsi(aDataPtr, aDataLen);
 			RemoveTrailingNullTerminaters(ref tmpString);
 			return tmpString;
@@ -29,15 +23,10 @@ namespace TORRADOR.Readers.Interop
 
 		/// <summary>
 		/// Reads aDataLen bytes of UTF-16 text (two bytes per character) and cuts it at the first
-		/// null. A null pointer gives null.
+		/// null.
 		/// </summary>
 		internal static String PtrToUnicodeString(IntPtr aDataPtr, int aDataLen)
 		{
-			if (aDataPtr == IntPtr.Zero)
-			{
-				return null;
-			}
-
 			return ByteArrayToUnicode(PtrToByteArray(aDataPtr, aDataLen));
 		}
 
