@@ -60,13 +60,6 @@ namespace Tests
             File.WriteAllText(Path.Combine(Environment.GetEnvironmentVariable("TORRADOR_WINDOW"), aName + ".mrz"), string.Join("\n", aLines) + "\n");
         }
 
-        static void WaitFor(Func<bool> aCondition)
-        {
-            for (int i = 0; i < 200 && !aCondition(); ++i)
-                Thread.Sleep(50);
-            Assert.True(aCondition());
-        }
-
         static NotifyIcon TrayIcon()
         {
             return (NotifyIcon)TrayIconField.GetValue(null);
@@ -80,7 +73,7 @@ namespace Tests
         {
             if (trayStarted)
             {
-                WaitFor(() => TrayIcon() != null);
+                ReaderTests.WaitFor(() => TrayIcon() != null);
                 ConsoleNotifyIcon.Dispose();
             }
         }
@@ -94,7 +87,7 @@ namespace Tests
                 using (var client = new WebClient())
                     Assert.Contains("\"cnp\":null", client.DownloadString(url + "/DocumentReader"));
 
-                WaitFor(() => TrayIcon() != null && TrayIcon().Visible);
+                ReaderTests.WaitFor(() => TrayIcon() != null && TrayIcon().Visible);
                 Assert.Equal("Cursor is locked to primary screen", TrayIcon().Text);
                 Assert.Equal("Exit", ConsoleNotifyIcon.TrayContextMenu.MenuItems[0].Text);
                 Assert.True(Reader.IsInitialised());
@@ -110,7 +103,7 @@ namespace Tests
             {
                 Document document = host.Services.GetService<Document>();
                 Place("card", CardLine1, CardLine2);
-                WaitFor(() => document.CNP != null);
+                ReaderTests.WaitFor(() => document.CNP != null);
 
                 Assert.Equal("POPESCU", document.LastName);
                 Assert.Equal("ION ANDREI", document.FirstName);
@@ -122,13 +115,13 @@ namespace Tests
                 Assert.Equal("1870305123456", document.CNP);
                 Assert.Equal("05/03/1987", document.DateOfBirth);
                 Assert.Equal("05-03-31", document.ExpirationDate);
-                WaitFor(() => TrayIcon() != null && TrayIcon().BalloonTipText == "1870305123456");
+                ReaderTests.WaitFor(() => TrayIcon() != null && TrayIcon().BalloonTipText == "1870305123456");
                 Assert.Equal("POPESCU ION ANDREI", TrayIcon().BalloonTipTitle);
 
                 // The same card with a wrong date-of-birth check digit.
                 int read = Reader.GetDocumentCount();
                 Place("other", CardLine1.Replace("POPESCU", "IONESCU"), CardLine2.Replace("8703053", "8703054"));
-                WaitFor(() => Reader.GetDocumentCount() > read);
+                ReaderTests.WaitFor(() => Reader.GetDocumentCount() > read);
                 Thread.Sleep(300);
                 Assert.Equal("POPESCU", document.LastName);
                 Assert.Equal("1870305123456", document.CNP);
@@ -143,7 +136,7 @@ namespace Tests
             using (var client = new WebClient())
             {
                 Place("card", CardLine1, CardLine2);
-                WaitFor(() => host.Services.GetService<Document>().CNP != null);
+                ReaderTests.WaitFor(() => host.Services.GetService<Document>().CNP != null);
 
                 string first = client.DownloadString(url + "/DocumentReader");
                 Assert.Contains("\"lastName\":\"POPESCU\"", first);

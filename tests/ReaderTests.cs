@@ -102,9 +102,9 @@ namespace Tests
             Assert.Equal(Ok, Reader.SetState(ReaderState.READER_SUSPENDED, false));
         }
 
-        static void WaitFor(Func<bool> aCondition)
+        internal static void WaitFor(Func<bool> aCondition)
         {
-            for (int i = 0; i < 100 && !aCondition(); ++i)
+            for (int i = 0; i < 200 && !aCondition(); ++i)
                 Thread.Sleep(50);
             Assert.True(aCondition());
         }
