@@ -237,6 +237,7 @@ namespace Tests
             string text = Path.Combine(window, "settings.txt");
             Assert.Equal(Ok, Reader.WriteTextfileSettings(updated, ref text));
             Assert.Contains(window, File.ReadAllText(text));
+            Assert.Contains("<LayoutDatabaseDir>" + updated.puLayoutDatabaseDir + "<", File.ReadAllText(text));
 
             string current = Directory.GetCurrentDirectory();
             Directory.SetCurrentDirectory(window);

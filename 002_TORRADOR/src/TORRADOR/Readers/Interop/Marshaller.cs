@@ -186,7 +186,7 @@ namespace TORRADOR.Readers.Interop
 		}
 
 		/// <summary>
-		/// The seven pinned directory strings back the pointers in the returned struct. The caller
+		/// The eight pinned directory strings back the pointers in the returned struct. The caller
 		/// must keep aPinnedHandles alive for as long as native code uses the settings, then free
 		/// them with FreeGCHandles.
 		/// </summary>
@@ -194,7 +194,7 @@ namespace TORRADOR.Readers.Interop
 		{
 			// Matches the number of directory string fields pinned below; adding a path field
 			// means raising this count.
-			int handlesCount = 7;
+			int handlesCount = 8;
 			aPinnedHandles = new GCHandle[handlesCount];
 
 			Interop.ReaderSettings readerSettings = new Interop.ReaderSettings();
@@ -214,6 +214,8 @@ namespace TORRADOR.Readers.Interop
 			readerSettings.puReaderDir = aPinnedHandles[5].AddrOfPinnedObject();
 			aPinnedHandles[6] = Marshaller.CreatePinnedAnsiString(aManagedSettings.puLogDir);
 			readerSettings.puLogDir = aPinnedHandles[6].AddrOfPinnedObject();
+			aPinnedHandles[7] = Marshaller.CreatePinnedAnsiString(aManagedSettings.puLayoutDatabaseDir);
+			readerSettings.puLayoutDatabaseDir = aPinnedHandles[7].AddrOfPinnedObject();
 
 			readerSettings.puCameraSettings = aManagedSettings.puCameraSettings;
 			readerSettings.puDataToSend = aManagedSettings.puDataToSend;
