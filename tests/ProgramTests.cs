@@ -24,7 +24,7 @@ namespace Tests
     /// The program's jobs, through the host that Program builds, on documents placed on the
     /// stand-in reader's window.
     /// </summary>
-    public class ProgramTests : IDisposable
+    public class ProgramTests
     {
         // A Romanian identity card (TD2): OptionalData1 holds the CNP's first digit and last six.
         const string CardLine1 = "IDROUPOPESCU<<ION<ANDREI<<<<<<<<<<<<";
@@ -33,12 +33,12 @@ namespace Tests
         static readonly string Folder = Path.GetDirectoryName(new Uri(typeof(ProgramTests).Assembly.CodeBase).LocalPath);
 
         static readonly FieldInfo TrayIconField = typeof(ConsoleNotifyIcon).GetField("trayIcon", BindingFlags.NonPublic | BindingFlags.Static);
-        bool trayStarted;
+        static readonly FieldInfo TrayContextField = typeof(ConsoleNotifyIcon).GetField("trayContext", BindingFlags.NonPublic | BindingFlags.Static);
 
         IWebHost StartHost(out string aUrl)
         {
             TrayIconField.SetValue(null, null);
-            trayStarted = true;
+            TrayContextField.SetValue(null, null);
             // The tray loads ./jalvonia.ico, which the build copies beside the program.
             Directory.SetCurrentDirectory(Folder);
             string window = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
@@ -52,6 +52,8 @@ namespace Tests
 
             IWebHost host = Program.CreateWebHostBuilder(new[] { "--urls", aUrl }).Build();
             host.Start();
+            // Stopping the host disposes the tray icon, which needs the tray's thread running.
+            ReaderTests.WaitFor(() => TrayContextField.GetValue(null) != null);
             return host;
         }
 
@@ -63,19 +65,6 @@ namespace Tests
         static NotifyIcon TrayIcon()
         {
             return (NotifyIcon)TrayIconField.GetValue(null);
-        }
-
-        /// <summary>
-        /// Disposes the tray icon the test's host showed; left to the finalizer, Mono's icon
-        /// throws at process exit.
-        /// </summary>
-        public void Dispose()
-        {
-            if (trayStarted)
-            {
-                ReaderTests.WaitFor(() => TrayIcon() != null);
-                ConsoleNotifyIcon.Dispose();
-            }
         }
 
         [Fact]
@@ -197,15 +186,18 @@ namespace Tests
         }
 
         [Fact]
-        public void StoppingTheHostShutsTheReaderDown()
+        public void StoppingTheHostShutsTheReaderDownAndDisposesTheTrayIcon()
         {
             string url;
             IWebHost host = StartHost(out url);
             Assert.True(Reader.IsInitialised());
 
             host.StopAsync().Wait();
+            NotifyIcon icon = TrayIcon();
             host.Dispose();
             Assert.False(Reader.IsInitialised());
+            // Mono's NotifyIcon forgets its icon once disposed.
+            Assert.Null(icon.Icon);
         }
     }
 }

@@ -34,6 +34,9 @@ namespace eDocumentReader.Infrastructure
         public void Dispose()
         {
             _DocumentReader.ShutDown();
+            // The tray's Exit has already disposed the icon, and waits on this stop.
+            if (!ConsoleNotifyIcon.IsAppCloseRequest)
+                ConsoleNotifyIcon.Dispose();
         }
 
         public Task StartAsync(CancellationToken cancellationToken)
@@ -137,6 +140,8 @@ namespace eDocumentReader.Infrastructure
     {
         private static NotifyIcon trayIcon;
         private static ContextMenu trayContextMenu;
+        // The tray thread's context: Mono shows the balloon and disposes the icon only there.
+        private static SynchronizationContext trayContext;
         public static bool IsAppCloseRequest;
         [STAThread]
         public static void GenerateTrayIcon()
@@ -161,6 +166,7 @@ namespace eDocumentReader.Infrastructure
                 Visible = true,
 
             };
+            trayContext = SynchronizationContext.Current;
             // Blocks this thread for the life of the tray icon; the menu and balloon depend on
             // this loop.
             Application.Run();
@@ -180,22 +186,28 @@ namespace eDocumentReader.Infrastructure
         }
 
         /// <summary>
-        /// Requires StartTrayIcon to have set trayIcon first, otherwise this throws.
+        /// Requires StartTrayIcon to have made the icon first, otherwise this throws.
         /// </summary>
         public static void AddMessage(string cnp, string name)
         {
-            trayIcon.BalloonTipText = cnp;
-            trayIcon.BalloonTipTitle = name;
-            trayIcon.BalloonTipIcon = ToolTipIcon.Info;
-            trayIcon.ShowBalloonTip(2000);
+            trayContext.Post(_ =>
+            {
+                trayIcon.BalloonTipText = cnp;
+                trayIcon.BalloonTipTitle = name;
+                trayIcon.BalloonTipIcon = ToolTipIcon.Info;
+                trayIcon.ShowBalloonTip(2000);
+            }, null);
         }
 
 
         public static void Dispose()
         {
-            trayIcon.Icon?.Dispose();
-            trayIcon.Dispose();
-            TrayContextMenu.Dispose();
+            trayContext.Send(_ =>
+            {
+                trayIcon.Icon?.Dispose();
+                trayIcon.Dispose();
+                TrayContextMenu.Dispose();
+            }, null);
         }
     }
 }
