@@ -57,11 +57,6 @@ namespace Tests
             return host;
         }
 
-        static void Place(string aName, params string[] aLines)
-        {
-            File.WriteAllText(Path.Combine(Environment.GetEnvironmentVariable("TORRADOR_WINDOW"), aName + ".mrz"), string.Join("\n", aLines) + "\n");
-        }
-
         static NotifyIcon TrayIcon()
         {
             return (NotifyIcon)TrayIconField.GetValue(null);
@@ -91,7 +86,7 @@ namespace Tests
             using (IWebHost host = StartHost(out url))
             {
                 Document document = host.Services.GetService<Document>();
-                Place("card", CardLine1, CardLine2);
+                ReaderTests.Place("card", CardLine1, CardLine2);
                 ReaderTests.WaitFor(() => document.CNP != null);
 
                 Assert.Equal("POPESCU", document.LastName);
@@ -109,7 +104,7 @@ namespace Tests
 
                 // The same card with a wrong date-of-birth check digit.
                 int read = Reader.GetDocumentCount();
-                Place("other", CardLine1.Replace("POPESCU", "IONESCU"), CardLine2.Replace("8703053", "8703054"));
+                ReaderTests.Place("other", CardLine1.Replace("POPESCU", "IONESCU"), CardLine2.Replace("8703053", "8703054"));
                 ReaderTests.WaitFor(() => Reader.GetDocumentCount() > read);
                 Thread.Sleep(300);
                 Assert.Equal("POPESCU", document.LastName);
@@ -124,7 +119,7 @@ namespace Tests
             using (IWebHost host = StartHost(out url))
             using (var client = new WebClient())
             {
-                Place("card", CardLine1, CardLine2);
+                ReaderTests.Place("card", CardLine1, CardLine2);
                 ReaderTests.WaitFor(() => host.Services.GetService<Document>().CNP != null);
 
                 string first = client.DownloadString(url + "/DocumentReader");

@@ -87,9 +87,10 @@ namespace Tests
             };
         }
 
-        void Place(string aName, params string[] aLines)
+        /// <summary>Places a document on the window that TORRADOR_WINDOW names.</summary>
+        internal static void Place(string aName, params string[] aLines)
         {
-            File.WriteAllText(Path.Combine(window, aName + ".mrz"), string.Join("\n", aLines) + "\n");
+            File.WriteAllText(Path.Combine(Environment.GetEnvironmentVariable("TORRADOR_WINDOW"), aName + ".mrz"), string.Join("\n", aLines) + "\n");
         }
 
         List<CodelineData> Codelines()
