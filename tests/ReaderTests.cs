@@ -239,6 +239,9 @@ namespace Tests
             Assert.Equal(Ok, Reader.WriteTextfileSettings(updated, ref text));
             Assert.Contains(window, File.ReadAllText(text));
             Assert.Contains("<LayoutDatabaseDir>" + updated.puLayoutDatabaseDir + "<", File.ReadAllText(text));
+            // Settings with no directories, as GetSettings gives on an error, pass null pointers.
+            Assert.Equal(Ok, Reader.WriteTextfileSettings(new ReaderSettings(), ref text));
+            Assert.Contains("<LayoutDatabaseDir></LayoutDatabaseDir>", File.ReadAllText(text));
 
             string current = Directory.GetCurrentDirectory();
             Directory.SetCurrentDirectory(window);

@@ -179,6 +179,9 @@ namespace Reader
     /// </summary>
     public void ShutDown()
     {
+      // Init subscribes again, so a shut-down reader is no longer kept alive by this event.
+      Microsoft.Win32.SystemEvents.PowerModeChanged -= this.OnPowerModeChanged;
+
       try
       {
         // A missing native library during shutdown is ignored; other exceptions reach the caller.

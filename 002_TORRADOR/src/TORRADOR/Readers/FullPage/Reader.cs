@@ -1356,14 +1356,12 @@ namespace TORRADOR.Readers.FullPage
                 if (aData is StringBuilder)
                 {
                     StringBuilder SData = (StringBuilder)aData;
-                    // Copy string build as data back to C++ memory. Important that this data has the same length or less than
-                    // the orignial data e.g. eye as a bool becomes str data can be longer.
+                    // Copy string build as data back to C++ memory. Only as many bytes as the
+                    // original data had are copied, so a longer edited string is cut to that length.
 
                     Encoding enc = Encoding.GetEncoding(1252); // Latin1
                     byte[] str = enc.GetBytes(SData.ToString());
-                    // Nothing limits str.Length to aDataLen, so the caller's edited string must
-                    // fit within the original buffer length.
-                    Marshal.Copy(str, 0, aDataPtr, str.Length);
+                    Marshal.Copy(str, 0, aDataPtr, Math.Min(str.Length, aDataLen));
 
                     // If the string sent back is shorter than the original data, a NULL is added after it, otherwise
                     // the remaining bytes of the original data would be read as part of the string in C++.

@@ -198,28 +198,20 @@ namespace TORRADOR.Readers.Interop
 			aPinnedHandles = new GCHandle[handlesCount];
 
 			Interop.ReaderSettings readerSettings = new Interop.ReaderSettings();
-			// AddrOfPinnedObject is called on each handle directly, so a null directory string
-			// throws here.
-			aPinnedHandles[0] = Marshaller.CreatePinnedAnsiString(aManagedSettings.puBinDir);
-			readerSettings.puBinDir = aPinnedHandles[0].AddrOfPinnedObject();
-			aPinnedHandles[1] = Marshaller.CreatePinnedAnsiString(aManagedSettings.puCfgDir);
-			readerSettings.puCfgDir = aPinnedHandles[1].AddrOfPinnedObject();
-			aPinnedHandles[2] = Marshaller.CreatePinnedAnsiString(aManagedSettings.puDataDir);
-			readerSettings.puDataDir = aPinnedHandles[2].AddrOfPinnedObject();
-			aPinnedHandles[3] = Marshaller.CreatePinnedAnsiString(aManagedSettings.puExeDir);
-			readerSettings.puExeDir = aPinnedHandles[3].AddrOfPinnedObject();
-			aPinnedHandles[4] = Marshaller.CreatePinnedAnsiString(aManagedSettings.puPluginDir);
-			readerSettings.puPluginDir = aPinnedHandles[4].AddrOfPinnedObject();
-			aPinnedHandles[5] = Marshaller.CreatePinnedAnsiString(aManagedSettings.puReaderDir);
-			readerSettings.puReaderDir = aPinnedHandles[5].AddrOfPinnedObject();
-			aPinnedHandles[6] = Marshaller.CreatePinnedAnsiString(aManagedSettings.puLogDir);
-			readerSettings.puLogDir = aPinnedHandles[6].AddrOfPinnedObject();
-			aPinnedHandles[7] = Marshaller.CreatePinnedAnsiString(aManagedSettings.puLayoutDatabaseDir);
-			readerSettings.puLayoutDatabaseDir = aPinnedHandles[7].AddrOfPinnedObject();
+			// A null directory string leaves its handle unallocated and passes a null pointer.
+			Marshaller.CreatePinnedAnsiString(aManagedSettings.puBinDir, out aPinnedHandles[0], out readerSettings.puBinDir);
+			Marshaller.CreatePinnedAnsiString(aManagedSettings.puCfgDir, out aPinnedHandles[1], out readerSettings.puCfgDir);
+			Marshaller.CreatePinnedAnsiString(aManagedSettings.puDataDir, out aPinnedHandles[2], out readerSettings.puDataDir);
+			Marshaller.CreatePinnedAnsiString(aManagedSettings.puExeDir, out aPinnedHandles[3], out readerSettings.puExeDir);
+			Marshaller.CreatePinnedAnsiString(aManagedSettings.puPluginDir, out aPinnedHandles[4], out readerSettings.puPluginDir);
+			Marshaller.CreatePinnedAnsiString(aManagedSettings.puReaderDir, out aPinnedHandles[5], out readerSettings.puReaderDir);
+			Marshaller.CreatePinnedAnsiString(aManagedSettings.puLogDir, out aPinnedHandles[6], out readerSettings.puLogDir);
+			Marshaller.CreatePinnedAnsiString(aManagedSettings.puLayoutDatabaseDir, out aPinnedHandles[7], out readerSettings.puLayoutDatabaseDir);
 
 			readerSettings.puCameraSettings = aManagedSettings.puCameraSettings;
 			readerSettings.puDataToSend = aManagedSettings.puDataToSend;
 			readerSettings.puDocDetectSettings = aManagedSettings.puDocDetectSettings;
+			readerSettings.puDirtDetectSettings = aManagedSettings.puDirtDetectSettings;
 			readerSettings.puDocumentPositionSettings = aManagedSettings.puDocumentPositionSettings;
 			readerSettings.puDocumentPositionSettingsSide2 = aManagedSettings.puDocumentPositionSettingsSide2;
 			readerSettings.puDocProcessingSettings = aManagedSettings.puDocProcessingSettings;
@@ -233,6 +225,7 @@ namespace TORRADOR.Readers.Interop
 			readerSettings.puSoundSettings = aManagedSettings.puSoundSettings;
 			readerSettings.puLoggingSettings = aManagedSettings.puLoggingSettings;
 			readerSettings.puSwipeSettings = aManagedSettings.puSwipeSettings;
+			readerSettings.puUHFSettings = aManagedSettings.puUHFSettings;
 
 			return readerSettings;
 		}
