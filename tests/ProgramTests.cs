@@ -109,6 +109,11 @@ namespace Tests
                 Thread.Sleep(300);
                 Assert.Equal("POPESCU", document.LastName);
                 Assert.Equal("1870305123456", document.CNP);
+
+                // A valid card whose birth day is unknown keeps "??" in its date and shows its balloon.
+                ReaderTests.Place("partial", CardLine1.Replace("POPESCU", "LUPESCU"), CardLine2.Replace("8703053", "8703<<8"));
+                ReaderTests.WaitFor(() => TrayIcon().BalloonTipTitle == "LUPESCU ION ANDREI");
+                Assert.Equal("??-03-87", document.DateOfBirth);
             }
         }
 

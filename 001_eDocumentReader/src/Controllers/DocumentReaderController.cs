@@ -20,36 +20,40 @@ namespace eDocumentReader.Controllers
 
         /// <summary>
         /// Returns a copy of the last scan, then nulls every shared field, so a second call before
-        /// the next scan gets all nulls. The copy and the clear are not guarded against a scan
-        /// written at the same moment, so the two can mix.
+        /// the next scan gets all nulls. The copy and the clear hold the document's lock, which the
+        /// reader's handler holds while it writes a scan, so the two never mix.
         /// </summary>
         [HttpGet]
         public Document Get()
         {
-            var document = new Document
+            Document document;
+            lock (_Document)
             {
-                FirstName = _Document.FirstName,
-                LastName = _Document.LastName,
-                DocType = _Document.DocType,
-                DocNumber = _Document.DocNumber,
-                OptionalData1 = _Document.OptionalData1,
-                Sex = _Document.Sex,
-                Nationality = _Document.Nationality,
-                CNP = _Document.CNP,
-                DateOfBirth = _Document.DateOfBirth,
-                ExpirationDate = _Document.ExpirationDate
-            };
+                document = new Document
+                {
+                    FirstName = _Document.FirstName,
+                    LastName = _Document.LastName,
+                    DocType = _Document.DocType,
+                    DocNumber = _Document.DocNumber,
+                    OptionalData1 = _Document.OptionalData1,
+                    Sex = _Document.Sex,
+                    Nationality = _Document.Nationality,
+                    CNP = _Document.CNP,
+                    DateOfBirth = _Document.DateOfBirth,
+                    ExpirationDate = _Document.ExpirationDate
+                };
 
-            _Document.FirstName = null;
-            _Document.LastName = null;
-            _Document.DocType = null;
-            _Document.DocNumber = null;
-            _Document.OptionalData1 = null;
-            _Document.Sex = null;
-            _Document.Nationality = null;
-            _Document.CNP = null;
-            _Document.DateOfBirth = null;
-            _Document.ExpirationDate = null;
+                _Document.FirstName = null;
+                _Document.LastName = null;
+                _Document.DocType = null;
+                _Document.DocNumber = null;
+                _Document.OptionalData1 = null;
+                _Document.Sex = null;
+                _Document.Nationality = null;
+                _Document.CNP = null;
+                _Document.DateOfBirth = null;
+                _Document.ExpirationDate = null;
+            }
 
             return document;
         }

@@ -46,8 +46,15 @@ namespace eDocumentReader.Infrastructure
             _DocumentReader = new DocumentReader();
             _DocumentReader.ProcessDataCompleted += (sender, data) =>
             {
+                // The controller copies and clears the document under the same lock, so it never
+                // gets half of a scan.
+                lock (_Document)
                 if (data.CodelineValidationResult == CheckDigitResult.CDR_Valid)
                 {
+                    // Throws on an empty OptionalData1, since the first character is needed for
+                    // both the CNP and the century; read first, so such a scan changes nothing.
+                    var first = data.OptionalData1.Substring(0, 1);
+
                     // The reader marks an unknown date part as -1; only an all-unknown date
                     // becomes an empty string, a partial one keeps "??" in its place.
                     if (data.DateOfBirth.Day == -1 && data.DateOfBirth.Month == -1 &&
@@ -75,10 +82,6 @@ namespace eDocumentReader.Infrastructure
 
                         _Document.ExpirationDate = day + month + year;
                     }
-
-                    // Throws on an empty OptionalData1, since the first character is needed for
-                    // both the CNP and the century.
-                    var first = data.OptionalData1.Substring(0, 1);
 
                     _Document.LastName = data.Surname ?? "";
                     _Document.FirstName = data.Forenames ?? "";
@@ -109,15 +112,18 @@ namespace eDocumentReader.Infrastructure
                         year1 = "20";
                     }
 
-                    // A "??" part or an empty date string makes this parse throw, so no balloon is
-                    // shown for that scan.
-                    var arraydate = _Document.DateOfBirth.Split('-');
+                    // A date with an unknown part keeps its "??" or empty form; only a whole date
+                    // is parsed.
+                    if (data.DateOfBirth.Day != -1 && data.DateOfBirth.Month != -1 && data.DateOfBirth.Year != -1)
+                    {
+                        var arraydate = _Document.DateOfBirth.Split('-');
 
-                    var v = new DateTime(int.Parse(year1 + arraydate[2]), int.Parse((arraydate[1])), int.Parse(arraydate[0]));
+                        var v = new DateTime(int.Parse(year1 + arraydate[2]), int.Parse((arraydate[1])), int.Parse(arraydate[0]));
 
-                    // Rewrites DateOfBirth from "dd-MM-yy" to "dd/MM/yyyy" with the full year,
-                    // e.g. "05/03/1987".
-                    _Document.DateOfBirth = v.ToString("dd/MM/yyyy");
+                        // Rewrites DateOfBirth from "dd-MM-yy" to "dd/MM/yyyy" with the full year,
+                        // e.g. "05/03/1987".
+                        _Document.DateOfBirth = v.ToString("dd/MM/yyyy");
+                    }
 
                     ConsoleNotifyIcon.AddMessage(_Document.CNP, $"{_Document.LastName} {_Document.FirstName}");
 
@@ -146,9 +152,11 @@ namespace eDocumentReader.Infrastructure
         [STAThread]
         public static void GenerateTrayIcon()
         {
-            // The tray icon runs its own message loop through Application.Run on a pool thread, so
-            // StartAsync returns without waiting.
-            Task.Run(() => {StartTrayIcon();});
+            // The tray icon runs its own message loop through Application.Run on a background
+            // STA thread, so StartAsync returns without waiting.
+            var trayThread = new Thread(StartTrayIcon) { IsBackground = true };
+            trayThread.SetApartmentState(ApartmentState.STA);
+            trayThread.Start();
         }
         private static void StartTrayIcon()
         {
