@@ -42,18 +42,18 @@ namespace TORRADOR.Readers.Modules
 		public const int LIGHT_WHITE = 0x7; // LRGB
 		/// <summary>Bit-flag value for LIGHT_IR.</summary>
 		public const int LIGHT_IR = 0x18; // IRFULL | IRPART
-		/// <summary>Bit-flag value for LightCoaxVisir.</summary>
+		/// <summary>Bit-flag value for LightCoaxVis.</summary>
 		public const int LIGHT_COAX_VIS = 0x80;
 		/// <summary>Bit-flag value for LightCoaxIR.</summary>
 		public const int LIGHT_COAX_IR = 0x40;
 
-		// illumination flags (MRAS_LIGHT_logSIDE...):
+		// illumination flags (MRAS_LIGHT_BANK_...):
 		/// <summary>Bit-flag value for LIGHT_BANK_LEFT.</summary>
 		public const int LIGHT_BANK_LEFT  = 0x1;
 		/// <summary>Bit-flag value for LIGHT_BANK_FRONT.</summary>
 		public const int LIGHT_BANK_FRONT = 0x2;
-		/// <summary>Bit-flag value for LIGHT_BANK_ROGJT.</summary>
-		public const int LIGHT_BANK_ROGJT = 0x4;
+		/// <summary>Bit-flag value for LIGHT_BANK_RIGHT.</summary>
+		public const int LIGHT_BANK_RIGHT = 0x4;
 		/// <summary>Bit-flag value for LIGHT_BANK_BACK.</summary>
 		public const int LIGHT_BANK_BACK  = 0x8;
 		/// <summary>Bit-flag value for LIGHT_BANK_ALL.</summary>
@@ -436,7 +436,7 @@ namespace TORRADOR.Readers.Modules
 		/// If FALSE, function returns as soon as operation is queued for execution.</param>
 		/// <param name="aLight">LIGHT_RED, LIGHT_GREEN, LIGHT_BLUE, LIGHT_IRFULL, LIGHT_IRPART, LIGHT_UV, 
 		/// LIGHT_WHITE, LIGHT_IR, LIGHT_COAX_VIS, or LIGHT_COAX_IR.</param>
-		/// <param name="aLightingBanks">LIGHT_BANK_LEFT, LIGHT_BANK_FRONT, LIGHT_BANK_ROGJT, LIGHT_BANK_BACK, or LIGHT_BANK_ALL.</param>
+		/// <param name="aLightingBanks">LIGHT_BANK_LEFT, LIGHT_BANK_FRONT, LIGHT_BANK_RIGHT, LIGHT_BANK_BACK, or LIGHT_BANK_ALL.</param>
 		/// <param name="aBrightnessSettings">Brightness settings.</param>
 		/// <param name="aCamSettings">Camera settings.</param>
 		/// <param name="aDataCallback">Callback to pass loadable data messages to higher layers.</param>
