@@ -841,14 +841,14 @@ namespace TORRADOR.Readers.FullPage
         /// <param name="aAntiGlare"></param>
         /// <returns></returns>
         public static ErrorCode CaptureImage(
-            DataType alight,
+            DataType aLight,
             ImageFormats aImageFormat,
             int aCompression,
             bool aCropWithExistingLocate,
             bool aRaw,
             bool aAntiGlare)
         {
-            return HighLevelAPI.CaptureImage(alight, aImageFormat, aCompression, aCropWithExistingLocate, aRaw, aAntiGlare);
+            return HighLevelAPI.CaptureImage(aLight, aImageFormat, aCompression, aCropWithExistingLocate, aRaw, aAntiGlare);
         }
 
         /// <summary>
