@@ -60,7 +60,7 @@ namespace TORRADOR.Readers.FullPage
 				tmpImgCBEx = internalImageCallbackEx;
 			}
 
-			return (ErrorCode)AuthenticationInterop.SetAuthenticationCallbacks(tmpImgCB, tmpresCB, tmpImgCBEx);
+			return AuthenticationInterop.SetAuthenticationCallbacks(tmpImgCB, tmpresCB, tmpImgCBEx);
 		}
 
 		/// <summary>

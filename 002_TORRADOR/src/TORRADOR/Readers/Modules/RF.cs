@@ -512,7 +512,7 @@ namespace TORRADOR.Readers.Modules
 			GCHandle lpstr = Interop.Marshaller.CreatePinnedAnsiString(aBacString);
 			try
 			{
-				var result = Interop.LowLevelAPI.RFOpen(aBlocking,
+				return Interop.LowLevelAPI.RFOpen(aBlocking,
 												lpstr.AddrOfPinnedObject(),
 												aAntennaMode,
 												aMaxAPDUAttempts,
@@ -522,7 +522,6 @@ namespace TORRADOR.Readers.Modules
                                                 aParam,
 												aEvent == null? IntPtr.Zero : aEvent.SafeWaitHandle.DangerousGetHandle(),
 												aReaderIndex);
-				return result;
 			}
 			finally
 			{
@@ -553,7 +552,7 @@ namespace TORRADOR.Readers.Modules
 			GCHandle lpstr = Interop.Marshaller.CreatePinnedAnsiString(aBacString);
 			try
 			{
-				var result = Interop.LowLevelAPI.RFWaitForOpen(aBlocking,
+				return Interop.LowLevelAPI.RFWaitForOpen(aBlocking,
 												lpstr.AddrOfPinnedObject(),
 												aAntennaMode,
 												aMaxAPDUAttempts,
@@ -564,7 +563,6 @@ namespace TORRADOR.Readers.Modules
                                                 aParam,
 												aEvent == null? IntPtr.Zero : aEvent.SafeWaitHandle.DangerousGetHandle(),
 												aReaderIndex);
-				return result;
 			}
 			finally
 			{
@@ -603,13 +601,12 @@ namespace TORRADOR.Readers.Modules
 			
 			// Unlike Open and WaitForOpen, no string is marshalled here, so there is nothing to
 			// pin or free.
-			var result = Interop.LowLevelAPI.RFWaitForRemoval(aBlocking,
+			return Interop.LowLevelAPI.RFWaitForRemoval(aBlocking,
 												aTimeoutMillisecs,
 												aChipRemovedCallback,
                                                 aParam,
 												aEvent == null? IntPtr.Zero : aEvent.SafeWaitHandle.DangerousGetHandle(),
 												aReaderIndex);
-			return result;
         }
 		
         //! \brief Encapsulates function ErrorCode RFGetFile().
@@ -954,12 +951,9 @@ namespace TORRADOR.Readers.Modules
          */
         public static ErrorCode SetSignRequestCallback(MulticastDelegate aSignRequestCallback) //!< [in] Callback to use for sign request callbacks to the SDK, or null to reset to none.
         {
-            MulticastDelegate d = null;
-            if (aSignRequestCallback != null)
-                d = aSignRequestCallback;
             // null is passed through so that the native side clears any registered sign-request
             // callback.
-            return Interop.LowLevelAPI.RFSetSignRequestCallback(d);
+            return Interop.LowLevelAPI.RFSetSignRequestCallback(aSignRequestCallback);
         }
 
         /*! \brief Encapsulates function ErrorCode RFPowerOff().

@@ -122,7 +122,7 @@ namespace TORRADOR.Readers.Modules
                 inputLength = (UInt32)aUID.Length;
             }
 
-            int result = (int)LowLevelAPI.UHFGetTagID(aBlocking, dataDelegate, aParam, aSequenceNumber, handle, eventDelegate, inputBuffer, inputLength);
+            ErrorCode result = LowLevelAPI.UHFGetTagID(aBlocking, dataDelegate, aParam, aSequenceNumber, handle, eventDelegate, inputBuffer, inputLength);
 
             // The pin is released as soon as the call returns, so native must not keep the buffer
             // pointer after returning.
@@ -131,7 +131,7 @@ namespace TORRADOR.Readers.Modules
                 inputHandle.Free();
             }
 
-            return (ErrorCode)result;
+            return result;
         }
 
         /// <summary>
@@ -174,14 +174,14 @@ namespace TORRADOR.Readers.Modules
                 inputLength = (UInt32)aUID.Length;
             }
 
-            int result = (int)LowLevelAPI.UHFGetMemoryBankData(aBlocking, aMemoryBank, aOffset, aByteCount, dataDelegate, aParam, aSequenceNumber, handle, eventDelegate, inputBuffer, inputLength);
+            ErrorCode result = LowLevelAPI.UHFGetMemoryBankData(aBlocking, aMemoryBank, aOffset, aByteCount, dataDelegate, aParam, aSequenceNumber, handle, eventDelegate, inputBuffer, inputLength);
 
             if (inputHandle.IsAllocated)
             {
                 inputHandle.Free();
             }
 
-            return (ErrorCode)result;
+            return result;
         }
 
         public static ErrorCode GetTagsInField(bool aBlocking, DataDelegate aDataCallback, IntPtr aParam, int aSequenceNumber, WaitHandle aEvent, EventDelegate aEventCallback)
@@ -248,14 +248,14 @@ namespace TORRADOR.Readers.Modules
                 inputLength = (UInt32)aUID.Length;
             }
 
-            int result = (int)LowLevelAPI.UHFGetMemoryFromMap(aBlocking, inputBuffer, inputLength, dataDelegate, aParam, aSequenceNumber, handle, eventDelegate);
+            ErrorCode result = LowLevelAPI.UHFGetMemoryFromMap(aBlocking, inputBuffer, inputLength, dataDelegate, aParam, aSequenceNumber, handle, eventDelegate);
 
             if (inputHandle.IsAllocated)
             {
                 inputHandle.Free();
             }
 
-            return (ErrorCode)result;
+            return result;
         }
         #endregion {User Available Commands}
     }
