@@ -171,7 +171,7 @@ namespace Reader
     private void UpdateState( ReaderState state )
     {
       // Ticks are 100 ns, so dividing by 10,000,000 gives whole seconds; 25,000,000 ticks gives 2.
-      int seconds = (int)((DateTime.UtcNow - prDocStartTime).Ticks / 10000000);
+      int seconds = (int)((DateTime.UtcNow - prDocStartTime).Ticks / TimeSpan.TicksPerSecond);
     }
 
     /// <summary>

@@ -1,4 +1,5 @@
 using System.Runtime.InteropServices;
+using TORRADOR.Readers.Interop;
 
 namespace TORRADOR.Readers
 {
@@ -25,13 +26,13 @@ namespace TORRADOR.Readers
     /// <summary>
     /// The 4-character buffer holds at most three characters plus the terminator.
     /// </summary>
-    [MarshalAs( UnmanagedType.ByValTStr, SizeConst = 4 )]
+    [MarshalAs( UnmanagedType.ByValTStr, SizeConst = Constants.AAMVA_DATA_ID_LENGTH )]
     public string ID;
 
-    [MarshalAs( UnmanagedType.ByValTStr, SizeConst = 3000 )]
+    [MarshalAs( UnmanagedType.ByValTStr, SizeConst = Constants.AAMVA_MAX_BUFFER_LENGTH )]
     public string Name;
 
-    [MarshalAs( UnmanagedType.ByValTStr, SizeConst = 3000 )]
+    [MarshalAs( UnmanagedType.ByValTStr, SizeConst = Constants.AAMVA_MAX_BUFFER_LENGTH )]
     public string Value;
   }
 
@@ -65,16 +66,16 @@ namespace TORRADOR.Readers
   [StructLayoutAttribute( LayoutKind.Sequential, Pack = 1 )]
   public struct AAMVAHeader
   {
-    [MarshalAs( UnmanagedType.ByValTStr, SizeConst = 6 )]
+    [MarshalAs( UnmanagedType.ByValTStr, SizeConst = Constants.AAMVA_FILE_TYPE_LENGTH )]
     public string FileType;
 
     /// <summary>
     /// The 7-character buffer holds up to six characters plus the terminator.
     /// </summary>
-    [MarshalAs( UnmanagedType.ByValTStr, SizeConst = 7 )]
+    [MarshalAs( UnmanagedType.ByValTStr, SizeConst = Constants.AAMVA_IIN_LENGTH )]
     public string IIN;
 
-    [MarshalAs( UnmanagedType.ByValTStr, SizeConst = 3000 )]
+    [MarshalAs( UnmanagedType.ByValTStr, SizeConst = Constants.AAMVA_MAX_BUFFER_LENGTH )]
     public string IssuerName;
     public int Version;
     public int JurisdictionVersion;
@@ -105,19 +106,19 @@ namespace TORRADOR.Readers
   [StructLayoutAttribute( LayoutKind.Sequential, Pack = 1 )]
   public struct AAMVAParsedData
   {
-    [MarshalAs( UnmanagedType.ByValTStr, SizeConst = 3000 )]
+    [MarshalAs( UnmanagedType.ByValTStr, SizeConst = Constants.AAMVA_MAX_BUFFER_LENGTH )]
     public string LicenceNumber;
 
-    [MarshalAs( UnmanagedType.ByValTStr, SizeConst = 3000 )]
+    [MarshalAs( UnmanagedType.ByValTStr, SizeConst = Constants.AAMVA_MAX_BUFFER_LENGTH )]
     public string FullName;
 
-    [MarshalAs( UnmanagedType.ByValTStr, SizeConst = 3000 )]
+    [MarshalAs( UnmanagedType.ByValTStr, SizeConst = Constants.AAMVA_MAX_BUFFER_LENGTH )]
     public string Surname;
 
-    [MarshalAs( UnmanagedType.ByValTStr, SizeConst = 3000 )]
+    [MarshalAs( UnmanagedType.ByValTStr, SizeConst = Constants.AAMVA_MAX_BUFFER_LENGTH )]
     public string Forename;
 
-    [MarshalAs( UnmanagedType.ByValTStr, SizeConst = 3000 )]
+    [MarshalAs( UnmanagedType.ByValTStr, SizeConst = Constants.AAMVA_MAX_BUFFER_LENGTH )]
     public string MiddleName;
 
     /// <summary>
@@ -126,10 +127,10 @@ namespace TORRADOR.Readers
     [MarshalAs( UnmanagedType.ByValTStr, SizeConst = 4 )]
     public string NameSuffix;
 
-    [MarshalAs( UnmanagedType.ByValTStr, SizeConst = 3000 )]
+    [MarshalAs( UnmanagedType.ByValTStr, SizeConst = Constants.AAMVA_MAX_BUFFER_LENGTH )]
     public string GivenNames;
 
-    [MarshalAs( UnmanagedType.ByValTStr, SizeConst = 8 )]
+    [MarshalAs( UnmanagedType.ByValTStr, SizeConst = Constants.AAMVA_SEX_FIELD_LENGTH )]
     public string Sex;
 
     public byte ShortSex;
@@ -138,16 +139,16 @@ namespace TORRADOR.Readers
     public Date IssueDate;
     public Date ExpiryDate;
 
-    [MarshalAs( UnmanagedType.ByValTStr, SizeConst = 3000 )]
+    [MarshalAs( UnmanagedType.ByValTStr, SizeConst = Constants.AAMVA_MAX_BUFFER_LENGTH )]
     public string AddressStreet;
 
-    [MarshalAs( UnmanagedType.ByValTStr, SizeConst = 3000 )]
+    [MarshalAs( UnmanagedType.ByValTStr, SizeConst = Constants.AAMVA_MAX_BUFFER_LENGTH )]
     public string AddressCity;
 
-    [MarshalAs( UnmanagedType.ByValTStr, SizeConst = 3000 )]
+    [MarshalAs( UnmanagedType.ByValTStr, SizeConst = Constants.AAMVA_MAX_BUFFER_LENGTH )]
     public string AddressState;
 
-    [MarshalAs( UnmanagedType.ByValTStr, SizeConst = 3000 )]
+    [MarshalAs( UnmanagedType.ByValTStr, SizeConst = Constants.AAMVA_MAX_BUFFER_LENGTH )]
     public string AddressPostalCode;
 
     [MarshalAs( UnmanagedType.ByValTStr, SizeConst = 4 )]

@@ -1,4 +1,5 @@
 using System.Runtime.InteropServices;
+using TORRADOR.Readers.Interop;
 
 namespace TORRADOR.Readers
 {
@@ -12,48 +13,48 @@ namespace TORRADOR.Readers
     /// Fixed 200-character buffers; longer strings are truncated when marshalled, with room kept
     /// for the terminator.
     /// </summary>
-    [MarshalAs( UnmanagedType.ByValTStr, SizeConst = 200 )]
+    [MarshalAs( UnmanagedType.ByValTStr, SizeConst = Constants.MAX_CODELINE_LENGTH )]
     public System.String Data;
     public System.Int32 LineCount;
 
-    [MarshalAs( UnmanagedType.ByValTStr, SizeConst = 200 )]
+    [MarshalAs( UnmanagedType.ByValTStr, SizeConst = Constants.MAX_CODELINE_LENGTH )]
     public System.String Line1;
-    [MarshalAs( UnmanagedType.ByValTStr, SizeConst = 200 )]
+    [MarshalAs( UnmanagedType.ByValTStr, SizeConst = Constants.MAX_CODELINE_LENGTH )]
     public System.String Line2;
-    [MarshalAs( UnmanagedType.ByValTStr, SizeConst = 200 )]
+    [MarshalAs( UnmanagedType.ByValTStr, SizeConst = Constants.MAX_CODELINE_LENGTH )]
     public System.String Line3;
 
-    [MarshalAs( UnmanagedType.ByValTStr, SizeConst = 40 )]
+    [MarshalAs( UnmanagedType.ByValTStr, SizeConst = Constants.MAX_CODELINE_FIELD_LENGTH )]
     public System.String DocId;
-    [MarshalAs( UnmanagedType.ByValTStr, SizeConst = 40 )]
+    [MarshalAs( UnmanagedType.ByValTStr, SizeConst = Constants.MAX_CODELINE_FIELD_LENGTH )]
     public System.String DocType;
-    [MarshalAs( UnmanagedType.ByValTStr, SizeConst = 40 )]
+    [MarshalAs( UnmanagedType.ByValTStr, SizeConst = Constants.MAX_CODELINE_FIELD_LENGTH )]
     public System.String Surname;
-    [MarshalAs( UnmanagedType.ByValTStr, SizeConst = 40 )]
+    [MarshalAs( UnmanagedType.ByValTStr, SizeConst = Constants.MAX_CODELINE_FIELD_LENGTH )]
     public System.String Forename;
-    [MarshalAs( UnmanagedType.ByValTStr, SizeConst = 40 )]
+    [MarshalAs( UnmanagedType.ByValTStr, SizeConst = Constants.MAX_CODELINE_FIELD_LENGTH )]
     public System.String SecondName;
-    [MarshalAs( UnmanagedType.ByValTStr, SizeConst = 40 )]
+    [MarshalAs( UnmanagedType.ByValTStr, SizeConst = Constants.MAX_CODELINE_FIELD_LENGTH )]
     public System.String Forenames;
     public Date DateOfBirth;
     public Date ExpiryDate;
-    [MarshalAs( UnmanagedType.ByValTStr, SizeConst = 40 )]
+    [MarshalAs( UnmanagedType.ByValTStr, SizeConst = Constants.MAX_CODELINE_FIELD_LENGTH )]
     public System.String IssuingState;
-    [MarshalAs( UnmanagedType.ByValTStr, SizeConst = 40 )]
+    [MarshalAs( UnmanagedType.ByValTStr, SizeConst = Constants.MAX_CODELINE_FIELD_LENGTH )]
     public System.String Nationality;
-    [MarshalAs( UnmanagedType.ByValTStr, SizeConst = 40 )]
+    [MarshalAs( UnmanagedType.ByValTStr, SizeConst = Constants.MAX_CODELINE_FIELD_LENGTH )]
     public System.String DocNumber;
-    [MarshalAs( UnmanagedType.ByValTStr, SizeConst = 40 )]
+    [MarshalAs( UnmanagedType.ByValTStr, SizeConst = Constants.MAX_CODELINE_FIELD_LENGTH )]
     public System.String Sex;
     public System.Byte ShortSex;
-    [MarshalAs( UnmanagedType.ByValTStr, SizeConst = 40 )]
+    [MarshalAs( UnmanagedType.ByValTStr, SizeConst = Constants.MAX_OPTIONAL_DATA_LENGTH )]
     public System.String OptionalData1;
-    [MarshalAs( UnmanagedType.ByValTStr, SizeConst = 40 )]
+    [MarshalAs( UnmanagedType.ByValTStr, SizeConst = Constants.MAX_OPTIONAL_DATA_LENGTH )]
     public System.String OptionalData2;
     /// <summary>
     /// Always five slots; CheckDigitDataListCount gives how many are filled.
     /// </summary>
-    [MarshalAs( UnmanagedType.ByValArray, SizeConst = 5 )]
+    [MarshalAs( UnmanagedType.ByValArray, SizeConst = Constants.MAX_CHECKDIGITDATA_COUNT )]
     public CodelineCheckDigitData[] CheckDigitDataList;
     public System.Int32 CheckDigitDataListCount;
     public CheckDigitResult CodelineValidationResult;

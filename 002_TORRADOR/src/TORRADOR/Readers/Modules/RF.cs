@@ -278,16 +278,16 @@ namespace TORRADOR.Readers.Modules
             /// ANSI characters the struct is 200 + 40 + 40 + 40 + 10 = 330 bytes, and the field
             /// order must match the native layout.
             /// </summary>
-            [MarshalAs( UnmanagedType.ByValTStr, SizeConst = 200 )]
+            [MarshalAs( UnmanagedType.ByValTStr, SizeConst = Interop.Constants.MAX_CODELINE_LENGTH )]
                 public string puFullMRZ;
 
-            [MarshalAs( UnmanagedType.ByValTStr, SizeConst = 40 )]
+            [MarshalAs( UnmanagedType.ByValTStr, SizeConst = Interop.Constants.MAX_CODELINE_FIELD_LENGTH )]
                 public string puDocNumber;
 
-            [MarshalAs( UnmanagedType.ByValTStr, SizeConst = 40 )]
+            [MarshalAs( UnmanagedType.ByValTStr, SizeConst = Interop.Constants.MAX_CODELINE_FIELD_LENGTH )]
                 public string puDateOfBirth;
 
-            [MarshalAs( UnmanagedType.ByValTStr, SizeConst = 40 )]
+            [MarshalAs( UnmanagedType.ByValTStr, SizeConst = Interop.Constants.MAX_CODELINE_FIELD_LENGTH )]
                 public string puDateOfExpiry;
 
             /// <summary>
