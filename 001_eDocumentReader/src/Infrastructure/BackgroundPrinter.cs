@@ -94,35 +94,35 @@ namespace eDocumentReader.Infrastructure
                     // OptionalData1: "1", 87-03-05 and "123456" give "1870305123456".
                     _Document.CNP = $"{first}{data.DateOfBirth.Year:00}{data.DateOfBirth.Month:00}{data.DateOfBirth.Day:00}{data.OptionalData1.Substring(1)}";
 
-                    string year1 = "";
+                    string century = "";
 
                     // The first CNP digit picks the century: 1 or 2 for 1900s, 3 or 4 for 1800s, 5
-                    // or 6 for 2000s. Any other digit leaves year1 empty, so the year parses as
+                    // or 6 for 2000s. Any other digit leaves century empty, so the year parses as
                     // two digits only.
                     if (first == "1" || first=="2")
                     {
-                        year1 = "19";
+                        century = "19";
                     }
                     if (first == "3" || first == "4")
                     {
-                        year1 = "18";
+                        century = "18";
                     }
                     if (first == "5" || first == "6")
                     {
-                        year1 = "20";
+                        century = "20";
                     }
 
                     // A date with an unknown part keeps its "??" or empty form; only a whole date
                     // is parsed.
                     if (data.DateOfBirth.Day != -1 && data.DateOfBirth.Month != -1 && data.DateOfBirth.Year != -1)
                     {
-                        var arraydate = _Document.DateOfBirth.Split('-');
+                        var dateParts = _Document.DateOfBirth.Split('-');
 
-                        var v = new DateTime(int.Parse(year1 + arraydate[2]), int.Parse((arraydate[1])), int.Parse(arraydate[0]));
+                        var dateOfBirth = new DateTime(int.Parse(century + dateParts[2]), int.Parse(dateParts[1]), int.Parse(dateParts[0]));
 
                         // Rewrites DateOfBirth from "dd-MM-yy" to "dd/MM/yyyy" with the full year,
                         // e.g. "05/03/1987".
-                        _Document.DateOfBirth = v.ToString("dd/MM/yyyy");
+                        _Document.DateOfBirth = dateOfBirth.ToString("dd/MM/yyyy");
                     }
 
                     ConsoleNotifyIcon.AddMessage(_Document.CNP, $"{_Document.LastName} {_Document.FirstName}");
