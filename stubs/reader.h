@@ -1,6 +1,6 @@
 /*
  * Stand-in for the document reader device's native SDK, written for this project so that the
- * wrapper's own DllImport declarations (002_TORRADOR, library "TORRADORReaderHighLevelAPI")
+ * wrapper's own DllImport declarations (TORRADOR, library "TORRADORReaderHighLevelAPI")
  * load it unchanged. It is not the device: the reader's glass is a folder (the document
  * window) and a document is a NAME.mrz text file holding its machine-readable zone.
  *
